@@ -117,9 +117,7 @@ namespace BLL.Clustering
                     List<int> topTerms = TermWeightManager.GetTopTerms(_TermWeights, 10);
                     _Output.TermTermDistances = DistanceManager.CalculateTermTermDistances(calc, topTerms, _DocFeatFreqs);
 
-                    // The progress value drops back to 60 here, after 80 was reported for
-                    // clustering.
-                    if (WorkerStatusChangedEvent != null) WorkerStatusChangedEvent(JobTicket, this.GetType(), Instruction, WorkflowName, ComponentName, "Saving clustering output...", 60);
+                    if (WorkerStatusChangedEvent != null) WorkerStatusChangedEvent(JobTicket, this.GetType(), Instruction, WorkflowName, ComponentName, "Saving clustering output...", 90);
                     ClusteringDALC.SaveClusteringOutput(_Output, _Instruction.ConnStr,
                         _Instruction.OutputDB, _Instruction.ResultTable, _Instruction.TaskNameField, _Instruction.DataField);
                 }
