@@ -119,15 +119,13 @@ namespace BLL.Clustering
                     clusterDocDistances.Add(newClusterID, docDistances);
                 }
             }
-            // Every other cluster's profile is rebuilt from its own DocIDs only, without child
-            // clusters, unlike the new cluster which uses GetDocsForCluster.
             foreach (int clusterID in clusterTerms.Keys)
             {
                 if (clusterID != newClusterID)
                 {
                     Dictionary<int, FeatureFreq> clusterFreqs = new Dictionary<int, FeatureFreq>();
                     Cluster cluster = clusterResult[clusterID];
-                    foreach (int docID in cluster.DocIDs)
+                    foreach (int docID in GetDocsForCluster(clusterID, clusterResult))
                     {
                         Dictionary<int, FeatureFreq> docFreqs = docFeatFreqs[docID];
                         foreach (int termID in docFreqs.Keys)

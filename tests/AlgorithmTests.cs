@@ -107,17 +107,22 @@ namespace Clustering.Tests
         }
 
         [Fact]
-        public void HierarchyJoinsPairsIntoAParentCluster()
+        public void HierarchyJoinsPairsAndTheClustersThatJoinThem()
         {
+            // Documents 1-4 share a heavy term, 5 and 6 their own terms, 5 one light term with 1-4:
+            // {1,2} and {3,4} join before {5,6} forms, and a last root joins those two.
             Dictionary<int, Dictionary<int, FeatureFreq>> featFreqs;
             Dictionary<int, double> weights;
             Dictionary<int, Dictionary<int, double>> dist = Measure(Docs(
-                new[] { 1, 4, 2, 1 }, new[] { 1, 4, 2, 2 }, new[] { 1, 4, 3, 1 }, new[] { 1, 4, 3, 2 }), out featFreqs, out weights);
+                new[] { 1, 4, 2, 1 }, new[] { 1, 4, 2, 2 }, new[] { 1, 4, 3, 1 }, new[] { 1, 4, 3, 2 },
+                new[] { 1, 1, 6, 3, 7, 1 }, new[] { 6, 1, 7, 3 }), out featFreqs, out weights);
             Dictionary<int, List<int>> clusters = HierarchyClusterManager.BuildClusters(dist, featFreqs, weights);
-            Assert.Equal(3, clusters.Count);
+            Assert.Equal(5, clusters.Count);
             Assert.Equal(new[] { 1, 2 }, clusters[1]);
             Assert.Equal(new[] { 3, 4 }, clusters[2]);
             Assert.Empty(clusters[3]);
+            Assert.Equal(new[] { 5, 6 }, clusters[4]);
+            Assert.Empty(clusters[5]);
         }
     }
 }
