@@ -124,7 +124,6 @@ namespace BLL.Clustering
                 if (clusterID != newClusterID)
                 {
                     Dictionary<int, FeatureFreq> clusterFreqs = new Dictionary<int, FeatureFreq>();
-                    Cluster cluster = clusterResult[clusterID];
                     foreach (int docID in GetDocsForCluster(clusterID, clusterResult))
                     {
                         Dictionary<int, FeatureFreq> docFreqs = docFeatFreqs[docID];
