@@ -41,10 +41,10 @@ namespace BLL.Clustering
             {
                 Grow(calc, remainingDocIDs, entityDistances, docFeatFreqs, termWeights, clusterDocDistances, clusterClusterDistances, rootClusterIDs, clusterTerms, clusterResult);
                 i++;
-                // Hard limit of 101 rounds. Each round removes at most two documents, so larger
-                // inputs stop early, and their leftover documents fall through to the singletons
-                // below.
-                if (i > 100) break;
+                // Each round merges at most one pair and n documents need n - 1 merges, so a
+                // limit of one round per document stops only a loop that finds nothing to join;
+                // its leftover documents fall through to the singletons below.
+                if (i > entityDistances.Count) break;
             }
 
             // Each document never merged becomes its own cluster with distance 0 and no supportive

@@ -127,9 +127,9 @@ namespace BLL.Clustering
                 List<int> clusterDocs = existingClusters[clusterID];
                 clusteredDocCount += clusterDocs.Count;
                 double diameter = DistanceManager.GetClusterDiameter(existingClusters[clusterID], entityDistances);
-                // Each cluster adds (size - 1) / diameter; a one-document cluster with zero
-                // diameter gives 0/0 which is NaN, and two documents at distance 0 give infinity.
-                entropy = entropy + (clusterDocs.Count - 1) / (diameter);
+                // Each cluster adds (size - 1) / diameter; a cluster of identical documents
+                // (diameter 0) adds nothing, so that its infinity does not outweigh every change.
+                if (diameter > 0) entropy = entropy + (clusterDocs.Count - 1) / (diameter);
             }
             // The sum is scaled by the clustered share of all documents and averaged over
             // clusters, e.g. sums 2.0 over 2 clusters holding 5 of 10 docs gives 2.0 * 5 / 10 / 2
@@ -179,12 +179,12 @@ namespace BLL.Clustering
                 clusterDocs.AddRange(existingClusters[clusterID]);
                 double beforeDiameter = DistanceManager.GetClusterDiameter(clusterDocs, entityDistances);
                 // Integer size minus one is divided by a double diameter, so the result is a
-                // double; an empty or single cluster with diameter 0 gives NaN or infinity.
-                double entropyBefore = (clusterDocs.Count - 1) / (beforeDiameter);
+                // double; a cluster with diameter 0 scores 0, as in GetEntropy.
+                double entropyBefore = beforeDiameter > 0 ? (clusterDocs.Count - 1) / (beforeDiameter) : 0;
                 clusterDocs.Add(newDocID);
                 Debug.Assert(!existingClusters[clusterID].Contains(newDocID));
                 double afterDiameter = DistanceManager.GetClusterDiameter(clusterDocs, entityDistances);
-                double entropyAfter = (clusterDocs.Count - 1) / (afterDiameter);
+                double entropyAfter = afterDiameter > 0 ? (clusterDocs.Count - 1) / (afterDiameter) : 0;
                 double change = entropyAfter - entropyBefore;
                 // Only a positive gain from adding the document counts, so expandID stays 0 when
                 // no cluster improves.

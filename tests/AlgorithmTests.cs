@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using BLL.Clustering;
 using BLL.Relations.VectorDistances;
 using DO.Clustering;
@@ -104,6 +105,15 @@ namespace Clustering.Tests
             Assert.Equal(2, clusters.Count);
             Assert.Equal(new[] { 1, 2, 3 }, clusters[1]);
             Assert.Equal(new[] { 4, 5, 6 }, clusters[2]);
+
+            // Documents 1 and 2 are identical, so their pair has diameter 0.
+            dist = Measure(Docs(
+                new[] { 1, 2, 2, 2, 3, 1 }, new[] { 1, 2, 2, 2, 3, 1 }, new[] { 1, 1, 2, 2, 3, 2 },
+                new[] { 4, 2, 5, 2, 6, 1 }, new[] { 4, 2, 5, 1, 6, 2 }, new[] { 4, 1, 5, 2, 6, 2 }), out featFreqs, out weights);
+            clusters = MinSpanTreeClusterManager.BuildClusters(dist, featFreqs, weights);
+            Assert.Equal(2, clusters.Count);
+            Assert.Equal(new[] { 1, 2, 3 }, clusters[1]);
+            Assert.Equal(new[] { 4, 5, 6 }, clusters[2]);
         }
 
         [Fact]
@@ -123,6 +133,11 @@ namespace Clustering.Tests
             Assert.Empty(clusters[3]);
             Assert.Equal(new[] { 5, 6 }, clusters[4]);
             Assert.Empty(clusters[5]);
+
+            // 110 documents need 109 merges to end under one root.
+            dist = Measure(Docs(Enumerable.Range(2, 110).Select(t => new[] { 1, 1, t, 1 }).ToArray()), out featFreqs, out weights);
+            clusters = HierarchyClusterManager.BuildClusters(dist, featFreqs, weights);
+            Assert.Equal(109, clusters.Count);
         }
     }
 }
