@@ -25,12 +25,12 @@ namespace BLL.Clustering
             // documents.
             Dictionary<int, double> tfidfScores = TermWeightManager.GetTfidfScores(projTermFreqs, terms);
             List<Feature> terms1 = new List<Feature>();
-            foreach (int term in terms.Keys)
+            // Only the terms found in the group have a score.
+            foreach (int term in tfidfScores.Keys)
             {
                 Feature w = new Feature();
                 w.FeatureID = term;
                 w.Name = terms[term];
-                // Every key of terms has a score, since GetTfidfScores iterates the same keys.
                 w.Weight = tfidfScores[term];
                 terms1.Add(w);
             }

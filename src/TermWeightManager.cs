@@ -41,7 +41,8 @@ namespace BLL.Clustering
 
                 // Example: 4 projects, the term appears in 1 of them as 2 of its 10 words, giving
                 // 0.2 * ln(4) ≈ 0.277. A term found in every project scores 0; a term found in
-                // none gives 0 * Infinity, which is NaN.
+                // none is no project term and gets no score.
+                if (projWithTermCount == 0) continue;
                 double idf = Math.Log((double)projTermFreqs.Count / projWithTermCount);
                 // Throws if terms holds the same key twice, though a Dictionary cannot.
                 tfidfs.Add(term, totalTermFreq * idf);

@@ -91,6 +91,8 @@ namespace Clustering.Tests
         {
             Dictionary<int, Dictionary<int, int>> docs = Docs(new[] { 1, 1, 2, 7, 3, 6, 4, 5, 5, 4, 6, 3, 7, 2, 8, 1 }, new[] { 1, 1 }, new[] { 9, 1 });
             Assert.Equal("t2 t3 t4 t5 t6 t7", ClusterLabelManager.GetClusterLabel(new List<int> { 1, 2 }, docs, TermNames(docs)));
+            // A group of one document with one term is labelled by that term alone.
+            Assert.Equal("t9", ClusterLabelManager.GetClusterLabel(new List<int> { 3 }, docs, TermNames(docs)));
         }
 
         [Fact]
