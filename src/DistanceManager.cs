@@ -51,13 +51,13 @@ namespace BLL.Clustering
         /// Updates cluster distances after a new cluster is added.
         /// </summary>
         /// <param name="calc">Distance calculator.</param>
-        /// <param name="newClusterID">The ID of th new cluster.</param>
+        /// <param name="newClusterID">The ID of the new cluster.</param>
         /// <param name="docFeatFreqs">Frequencies for each feature for each document.</param>
         /// <param name="termWeights">Weights for each term.</param>
-        /// <param name="clusterDocDistances">cluster-to-document distances I).</param>
-        /// <param name="clusterClusterDistances">Cluster-to-cluster distance map (II).</param>
-        /// <param name="clusterResult">Ccluster hierarch (III).</param>
-        /// <param name="remainingDocIDs">Document IDs of documents still to be grouped).</param>
+        /// <param name="clusterDocDistances">Cluster-to-document distances.</param>
+        /// <param name="clusterClusterDistances">Cluster-to-cluster distance map.</param>
+        /// <param name="clusterResult">Cluster hierarchy.</param>
+        /// <param name="remainingDocIDs">Document IDs of documents still to be grouped.</param>
         /// <param name="clusterTerms">Terms that contribute to each existing category cluster.</param>
         public static void UpdateClusterDistances(
             WeightedFeatureSimilarityCalculator calc, 
@@ -83,10 +83,8 @@ namespace BLL.Clustering
                     if (cumulativeFreqs.ContainsKey(termID))
                     {
                         FeatureFreq ff = cumulativeFreqs[termID];
-                        // If FeatureFreq is a class, adding to ff.Count changes the object that
-                        // was taken from docFeatFreqs on first sight of the term, so the
-                        // per-document counts also change; if it is a struct, only the accumulated
-                        // copy changes.
+                        // FeatureFreq is a struct, so only the accumulated copy changes, not the
+                        // document's own count.
                         ff.Count += docFreqs[termID].Count;
                         cumulativeFreqs[termID] = ff;
                     }
@@ -102,7 +100,7 @@ namespace BLL.Clustering
             {
                  Dictionary<int, FeatureFreq> docFreqs = docFeatFreqs[docID];
  
-                 Dictionary<int, int> termMatching = new Dictionary<int, int>();
+                 Dictionary<int, int> termMatching;
                  double distance = calc.CalculateDistance(cumulativeFreqs, docFreqs, termWeights, true, 0, out termMatching);
                 if (clusterDocDistances.ContainsKey(newClusterID))
                 {
@@ -142,7 +140,7 @@ namespace BLL.Clustering
                         }
 
                     }
-                    Dictionary<int, int> termMatching = new Dictionary<int, int>();
+                    Dictionary<int, int> termMatching;
                     double distance=calc.CalculateDistance(cumulativeFreqs, clusterFreqs, termWeights, true, 0, out termMatching);
 
 
@@ -193,7 +191,7 @@ namespace BLL.Clustering
                         diameter = entityDistances[docID2][docID1];
                 }
             }
-            return diameter; ;
+            return diameter;
 
         }
       
@@ -215,9 +213,9 @@ namespace BLL.Clustering
                 foreach (int childClusterID in clus.ChildClusterIDs)
                 {
                     List<int> childDocIDs = GetDocsForCluster(childClusterID, clusterResult);
-                    foreach (int childdDocID in childDocIDs)
+                    foreach (int childDocID in childDocIDs)
                     {
-                        if (!docIDList.Contains(childdDocID)) docIDList.Add(childdDocID);
+                        if (!docIDList.Contains(childDocID)) docIDList.Add(childDocID);
                     }
                 }
             }
@@ -273,9 +271,9 @@ namespace BLL.Clustering
                     int termID2 = topTermIDs[j];
                     if (termID1 == termID2) continue;
                     Dictionary<int, FeatureFreq> docTermFreq2 = termTfByDoc[termID2];
-                    Dictionary<int, int> termMatching = new Dictionary<int, int>();
-                    double sim = distanceCalc.CalculateDistance(docTermFreq1, docTermFreq2, out termMatching);
-                    termTermDist1.Add(termID2, sim);
+                    Dictionary<int, int> termMatching;
+                    double dist = distanceCalc.CalculateDistance(docTermFreq1, docTermFreq2, out termMatching);
+                    termTermDist1.Add(termID2, dist);
                 }
                 termTermDist.Add(termID1, termTermDist1);
             }
