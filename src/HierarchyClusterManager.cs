@@ -219,9 +219,7 @@ namespace BLL.Clustering
             int nextClusterID = NextClusterID(clusterResult);
             List<int> terms = new List<int>();
             Dictionary<int, FeatureFreq> termFreqs = docFeatFreqs[docID1];
-            int[] keys = new int[termFreqs.Count];
-            termFreqs.Keys.CopyTo(keys, 0);
-            terms.AddRange(keys);
+            terms.AddRange(termFreqs.Keys);
             Dictionary<int, FeatureFreq> termFreqs2 = docFeatFreqs[docID2];
             foreach (int termID in termFreqs2.Keys)
             {
@@ -271,10 +269,10 @@ namespace BLL.Clustering
             List<int> terms = new List<int>();
             // Cluster term sets are unions of term IDs only, with no frequencies, so cluster-level
             // supportive weights cannot use counts.
-            List<int> termFreqs = clusterTerms[clusterID1];
-            terms.AddRange(termFreqs.ToArray());
-            List<int> termFreqs2 = clusterTerms[clusterID2];
-            foreach (int termID in termFreqs2)
+            List<int> clusterTerms1 = clusterTerms[clusterID1];
+            terms.AddRange(clusterTerms1);
+            List<int> clusterTerms2 = clusterTerms[clusterID2];
+            foreach (int termID in clusterTerms2)
             {
                 if (!terms.Contains(termID))
                 {
@@ -293,7 +291,7 @@ namespace BLL.Clustering
             c.SupportiveTermWeights = new Dictionary<int, double>();
             foreach (int termID in terms)
             {
-                if (termFreqs.Contains(termID) && termFreqs2.Contains(termID))
+                if (clusterTerms1.Contains(termID) && clusterTerms2.Contains(termID))
                 {
                     // A term shared by two child clusters gets a flat weight of 2.
                     double weight = 2;
@@ -323,11 +321,9 @@ namespace BLL.Clustering
             int nextClusterID = NextClusterID(clusterResult);
             List<int> terms = new List<int>();
             Dictionary<int, FeatureFreq> termFreqs = docFeatFreqs[docID];
-            int[] keys = new int[termFreqs.Count];
-            termFreqs.Keys.CopyTo(keys, 0);
-            terms.AddRange(keys);
-            List<int> termFreqs2 = clusterTerms[childClusterID];
-            foreach (int termID in termFreqs2)
+            terms.AddRange(termFreqs.Keys);
+            List<int> childClusterTerms = clusterTerms[childClusterID];
+            foreach (int termID in childClusterTerms)
             {
                 if (!terms.Contains(termID))
                 {
@@ -346,7 +342,7 @@ namespace BLL.Clustering
             c.SupportiveTermWeights = new Dictionary<int, double>();
             foreach (int termID in terms)
             {
-                if (termFreqs.ContainsKey(termID) && termFreqs2.Contains(termID))
+                if (termFreqs.ContainsKey(termID) && childClusterTerms.Contains(termID))
                 {
                     // The document's Weight*Count plus 1 for the cluster side, matching the flat 2
                     // used when two clusters share a term.
