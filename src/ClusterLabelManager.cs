@@ -24,7 +24,7 @@ namespace BLL.Clustering
             // Scores are computed only within this group, so idf reflects rarity among its
             // documents.
             Dictionary<int, double> tfidfScores = TermWeightManager.GetTfidfScores(projTermFreqs, terms);
-            List<Feature> terms1 = new List<Feature>();
+            List<Feature> scoredTerms = new List<Feature>();
             // Only the terms found in the group have a score.
             foreach (int term in tfidfScores.Keys)
             {
@@ -32,12 +32,12 @@ namespace BLL.Clustering
                 w.FeatureID = term;
                 w.Name = terms[term];
                 w.Weight = tfidfScores[term];
-                terms1.Add(w);
+                scoredTerms.Add(w);
             }
-            terms1.Sort();
+            scoredTerms.Sort();
             StringBuilder label = new StringBuilder();
             int count = 0;
-            foreach (Feature w in terms1)
+            foreach (Feature w in scoredTerms)
             {
                 if (label.Length > 0) label.Append(" ");
                 label.Append(w.Name);
