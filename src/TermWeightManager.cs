@@ -44,7 +44,6 @@ namespace BLL.Clustering
                 // none is no project term and gets no score.
                 if (projWithTermCount == 0) continue;
                 double idf = Math.Log((double)projTermFreqs.Count / projWithTermCount);
-                // Throws if terms holds the same key twice, though a Dictionary cannot.
                 tfidfs.Add(term, totalTermFreq * idf);
             }
 
@@ -78,8 +77,7 @@ namespace BLL.Clustering
         {
             List<Feature> list = new List<Feature>();
             foreach (int termID in termWeights.Keys) {
-                Feature f;
-                f = new Feature();
+                Feature f = new Feature();
                 f.FeatureID = termID;
                 f.Weight = termWeights[termID];
                 list.Add(f);
