@@ -156,10 +156,10 @@ namespace BLL.Clustering
             double oldEntropy = GetEntropy(existingClusters, entityDistances, totalDocCount);
             double newClusterEntropy = 0.0;
             int orphanDocID = 0;
-            foreach (int unclustedID in orphanDocIDs)
+            foreach (int unclusteredID in orphanDocIDs)
             {
                 List<int> tmpTestDocs = new List<int>();
-                tmpTestDocs.Add(unclustedID);
+                tmpTestDocs.Add(unclusteredID);
                 tmpTestDocs.Add(newDocID);
                 double expansionDiameter = DistanceManager.GetClusterDiameter(tmpTestDocs, entityDistances);
                 // A two-document cluster scores 1 / distance, e.g. distance 0.25 gives 4; the
@@ -168,7 +168,7 @@ namespace BLL.Clustering
                 if (orphanEntropy > newClusterEntropy)
                 {
                     newClusterEntropy = orphanEntropy;
-                    orphanDocID = unclustedID;
+                    orphanDocID = unclusteredID;
                 }
             }
             double expandEntropy = 0.0;
