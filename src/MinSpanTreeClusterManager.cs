@@ -127,9 +127,7 @@ namespace BLL.Clustering
                 List<int> clusterDocs = existingClusters[clusterID];
                 clusteredDocCount += clusterDocs.Count;
                 double diameter = DistanceManager.GetClusterDiameter(existingClusters[clusterID], entityDistances);
-                // Each cluster adds (size - 1) / diameter; a cluster of identical documents
-                // (diameter 0) adds nothing, so that its infinity does not outweigh every change.
-                if (diameter > 0) entropy = entropy + (clusterDocs.Count - 1) / (diameter);
+                entropy = entropy + GetClusterEntropy(clusterDocs.Count, diameter);
             }
             // The sum is scaled by the clustered share of all documents and averaged over
             // clusters, e.g. sums 2.0 over 2 clusters holding 5 of 10 docs gives 2.0 * 5 / 10 / 2
@@ -138,6 +136,14 @@ namespace BLL.Clustering
             return entropy;
         }
 
+        /// <summary>
+        /// A cluster's share of the entropy: (size - 1) / diameter. A cluster of identical
+        /// documents (diameter 0) scores 0, so that its infinity does not outweigh every change.
+        /// </summary>
+        private static double GetClusterEntropy(int docCount, double diameter)
+        {
+            return diameter > 0 ? (docCount - 1) / diameter : 0;
+        }
 
         /// <summary>
         /// Grows the MST cluster set with a new document using the entropy method to test if it
@@ -178,13 +184,11 @@ namespace BLL.Clustering
                 List<int> clusterDocs = new List<int>();
                 clusterDocs.AddRange(existingClusters[clusterID]);
                 double beforeDiameter = DistanceManager.GetClusterDiameter(clusterDocs, entityDistances);
-                // Integer size minus one is divided by a double diameter, so the result is a
-                // double; a cluster with diameter 0 scores 0, as in GetEntropy.
-                double entropyBefore = beforeDiameter > 0 ? (clusterDocs.Count - 1) / (beforeDiameter) : 0;
+                double entropyBefore = GetClusterEntropy(clusterDocs.Count, beforeDiameter);
                 clusterDocs.Add(newDocID);
                 Debug.Assert(!existingClusters[clusterID].Contains(newDocID));
                 double afterDiameter = DistanceManager.GetClusterDiameter(clusterDocs, entityDistances);
-                double entropyAfter = afterDiameter > 0 ? (clusterDocs.Count - 1) / (afterDiameter) : 0;
+                double entropyAfter = GetClusterEntropy(clusterDocs.Count, afterDiameter);
                 double change = entropyAfter - entropyBefore;
                 // Only a positive gain from adding the document counts, so expandID stays 0 when
                 // no cluster improves.
